@@ -118,7 +118,7 @@ namespace ElneFen
 			}
 
 			// Using the parent as the root keeps the folder name as the first part of every entry.
-			m_strRootDirectory = myDir.Parent.FullName + @"\";
+			m_strRootDirectory = myDir.Parent.FullName + System.IO.Path.DirectorySeparatorChar;
 
 			AddDirectoryToZip(Path);
 			

@@ -67,12 +67,12 @@ namespace ElneFen.SyvonixDAL
 			}
 			try
 			{
-				string tmpDestFile=((destFile==string.Empty)? GenerateFileName(file.DirectoryName, ".mdb"):destFile);
+				string tmpDestFile=((destFile==string.Empty)? GenerateFileName(file.DirectoryName + Path.DirectorySeparatorChar, ".mdb"):destFile);
 
 				object[] parameters = new object[]{@"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + sourceFile + ";Jet OLEDB:Engine Type=5",
 					@"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + tmpDestFile + ";Jet OLEDB:Engine Type=5"};
 
-				object objJetEngine = Activator.CreateInstance(Type.GetTypeFromProgID("JRO.JetEngine"));
+				object objJetEngine = new JRO.JetEngine();
 
 				objJetEngine.GetType().InvokeMember("CompactDatabase", System.Reflection.BindingFlags.InvokeMethod, null, objJetEngine, parameters);
 				if (destFile==string.Empty)
@@ -80,7 +80,8 @@ namespace ElneFen.SyvonixDAL
 					file.Delete();
 					File.Move(tmpDestFile, sourceFile);
 				}
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(objJetEngine);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(objJetEngine))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(objJetEngine);
 				objJetEngine = null;
 				return true;
 			}

@@ -84,7 +84,8 @@ namespace ElneFen.SyvonixDAL
 					file.Delete();
 				}
 				objADOX.Create(dbPath);
-				Marshal.ReleaseComObject(objADOX);
+				if (Marshal.IsComObject(objADOX))
+					Marshal.ReleaseComObject(objADOX);
 			}
 			catch
 			{
