@@ -24,13 +24,11 @@ namespace ElneFen
 		/// <param name="Type">Type de message (information,error...)</param>
 		static void writeEvent(string Message, EventLogEntryType Type)
 		{
-			// A failure inside the two-argument overload is caught here, and the message is still
-			// written to the trace file afterwards.
+			// A failure of the event log is caught here, and the message is still written to the
+			// trace file afterwards.
 			try
 			{
-				// An empty source name is passed straight to the event log, which may reject it;
-				// the catch covers that case.
-				writeEvent(string.Empty, Message, Type);
+				m_MyEvent.WriteEntry(Message, Type);
 			}
 			catch (System.Exception ex)
 			{

@@ -82,8 +82,8 @@ namespace ElneFen
 	
 		public T this[string Key]
 		{
-			// A missing key yields -1, which makes the list indexer throw.
-			get{return this[GetIndexByKey(Key)];}
+			// A missing key gives default(T); setting one throws from the list indexer.
+			get{int nIndex = GetIndexByKey(Key); return nIndex < 0 ? default(T) : this[nIndex];}
 			set{this[GetIndexByKey(Key)] = value;}
 		}
 

@@ -512,9 +512,10 @@ namespace ElneFen
                     return false;
 
                 FireEvent("Adding new records...");
-                // No telephone or email column is given; they are filled only through the link
-                // table.
-                return FillData(tableName, string.Empty, string.Empty, columnLinks, prefixTelWithZero);
+                // The telephone column is the source column linked to AskTelephone, so the prefix
+                // applies to it; the email is filled only through the link table.
+                string telephoneColumn = (columnLinks != null && columnLinks.ContainsKey(FieldTelephone)) ? columnLinks[FieldTelephone].ToString() : string.Empty;
+                return FillData(tableName, telephoneColumn, string.Empty, columnLinks, prefixTelWithZero);
             }
             /// <summary>
             /// Exports a list
@@ -1736,7 +1737,7 @@ namespace ElneFen
                                 }
                                 catch
                                 {
-                                    xlsSheet.set_Float(Row, i + 1, Convert.ToDouble(tmp2));
+                                    xlsSheet.set_Label(Row, i + 1, reader[fieldsName[i].ToString()].ToString());
                                 }
                                 break;
                             case eFieldType.Date:
@@ -2375,8 +2376,8 @@ namespace ElneFen
                 if (Version == eVersion.Version522)
                 {
                     Add(29, eStateType.Telephony, Translations.t(string.Format(TranslationKeyFormat, 29)));
-                    // Code 1005 is added here as a telephony state.
-                    Add(1005, eStateType.Telephony, Translations.t(string.Format(TranslationKeyFormat, 1005)));
+                    // Code 1005 is a web state, as in InitDefault.
+                    Add(1005, eStateType.Web, Translations.t(string.Format(TranslationKeyFormat, 1005)));
                     
                     //Have to modify the file
                     Version = eVersion.Version523;
@@ -2476,8 +2477,6 @@ namespace ElneFen
                             SourceStateItem = (ICallStateItem)definedTelephonyStates[records[ListFactory.FieldLastTelephonyResult]];
                         }
                         
-                        // The name given here is not kept: CallStateItem always takes its name
-                        // from the translation of callState<code>.
                         Add(SourceStateItem != null ? new CallStateItem(SourceStateItem.StateCode,
                                                    eStateType.Telephony,
                                                    SourceStateItem.Name,
@@ -2549,16 +2548,12 @@ namespace ElneFen
             private eStateType _nType = eStateType.Telephony;
             private string _strName = string.Empty;
             private int _ReportCount = 0;
-            /// <summary>
-            /// The name argument is not used; the displayed name always comes from the translation
-            /// key built from the state code.
-            /// </summary>
             public CallStateItem(int StateCode, eStateType Type, string Name)
             {
                 this._nStateCode = StateCode;
                 this._nType = Type;
                 
-                _strName = Translations.t(string.Format(TranslationKeyFormat, _nStateCode));
+                _strName = Name;
             }
 
             public CallStateItem(int StateCode, eStateType Type, string Name, int ReportCount, Query ListQuery)
@@ -2566,7 +2561,7 @@ namespace ElneFen
                 this._nStateCode = StateCode;
                 this._nType = Type;
                 
-                _strName = Translations.t(string.Format(TranslationKeyFormat, _nStateCode));
+                _strName = Name;
                 this._ReportCount = ReportCount;
                 this._MyQuery = ListQuery;
             }

@@ -167,7 +167,7 @@ namespace SqlConditionBuilder
             this._isLoading = false;
             this.ChangeField();
             this.ChangeCompare();
-            this.ChangeValues();
+            this.ChangeValues(this._strValuesDisplay != string.Empty);
             this.ChangeLogical();
         }
         /// <summary>
@@ -347,7 +347,7 @@ namespace SqlConditionBuilder
         {
             if (this.txtValues.Text.ToUpper().Trim() != "NULL")
             {
-                if (this._currentField.Type != eFieldType.Date || this._currentField.Type != eFieldType.Number)
+                if (this._currentField.Type != eFieldType.Date && this._currentField.Type != eFieldType.Number)
                 {
                     double result = 0.0;
                     if (!double.TryParse(this.txtValues.Text, out result))

@@ -48,7 +48,9 @@ namespace SqlConditionBuilder
                     // ValueMember. For example, "OR" or " OR " both become " OR ".
                     cmbLogical.SelectedValue = " " + node.InnerText.Trim() + " ";
                     // _IsLoading is still true here, so the SelectedIndexChanged handler returns
-                    // early and only DisplayLogical copies the loaded value into _strLogical.
+                    // early: the link shows the loaded value from here, and DisplayLogical copies
+                    // it into _strLogical.
+                    lnkLogical.Text = ((ComboBoxItem)cmbLogical.SelectedItem).Text;
                     DisplayLogical();
                 }
                 else

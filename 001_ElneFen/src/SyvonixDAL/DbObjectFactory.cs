@@ -163,8 +163,8 @@ namespace ElneFen.SyvonixDAL
 			}
 			/// <summary>
 			/// Leaves the name empty and the fields empty if the element is not "Table" or has no
-			/// Name attribute. Field elements are read as direct children, not from a nested
-			/// "Fields" element.
+			/// Name attribute. The fields are read from the nested "Fields" element that ToXml
+			/// writes.
 			/// </summary>
 			public DbTable(XmlNode node)
 			{
@@ -180,9 +180,9 @@ namespace ElneFen.SyvonixDAL
 				for (int s=0; s<node.ChildNodes.Count; s++)
 				{
 					XmlNode child = node.ChildNodes[s];
-					if (child.Name!=DbField.XmlRoot)
+					if (child.Name!=DbFieldCollection.XmlRoot)
 						continue;
-					this.Fields.Add(new DbField(child));
+					this.Fields = new DbFieldCollection(child);
 				}
 			}
 
@@ -347,7 +347,7 @@ namespace ElneFen.SyvonixDAL
 			#endregion
 
 			#region IXmlSerializable Membres
-			private const string XmlRoot="Fields";
+			public const string XmlRoot="Fields";
 			#endregion
 		}
 		/// <summary>
@@ -532,7 +532,7 @@ namespace ElneFen.SyvonixDAL
 						double current = Convert.ToDouble(correctValue);
 						return current.ToString(CultureInfo.InvariantCulture).Replace(",", ".");
 					case eFieldType.Boolean:
-						correctValue=Convert.ToBoolean(Value)?TrueAsString:FalseAsString;
+						correctValue=Convertor.ToBoolean(correctValue)?TrueAsString:FalseAsString;
 						return correctValue;
 					case eFieldType.GUID:
 						if (correctValue==String.Empty)
