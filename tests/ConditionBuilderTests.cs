@@ -30,6 +30,9 @@ namespace Tests
 
 		private static Builder NewBuilder(IDbTable table)
 		{
+			// ToXml loads System.Web, whose config system under Mono no longer reads the test
+			// assembly's config: the providers are read first, as a list would be opened first.
+			System.Data.Common.DbProviderFactories.GetFactoryClasses();
 			Form host = new Form();
 			Builder builder = new Builder();
 			host.Controls.Add(builder);
