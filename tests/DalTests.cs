@@ -105,6 +105,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void HashList_KeepsTheFirstOfAKeyAndReindexesOnRemove()
+		{
+			IDbFieldCollection fields = DbObjectFactory.GetFieldCollection();
+			fields.Add(DbObjectFactory.GetField("A", eFieldType.Text));
+			fields.Add(DbObjectFactory.GetField("A", eFieldType.Long));
+			fields.Add(DbObjectFactory.GetField("B", eFieldType.Date));
+			fields.Add(DbObjectFactory.GetField("C", eFieldType.Memo));
+			Assert.Equal(3, fields.Count);
+			Assert.Equal(eFieldType.Text, fields["A"].Type);
+			Assert.Null(fields["Missing"]);
+			fields.RemoveAt("A");
+			Assert.Equal(eFieldType.Memo, fields["C"].Type);
+			Assert.Equal("C", fields[1].Name);
+			fields.Replace("B", DbObjectFactory.GetField("D", eFieldType.Double));
+			Assert.False(fields.ContainsKey("B"));
+			Assert.Equal(eFieldType.Double, fields["D"].Type);
+		}
+
+		[Fact]
 		public void J15_Query_ExecuteReadTransactionRename()
 		{
 			string folder = NewFolder();
