@@ -71,32 +71,45 @@ namespace ElneFen
 			// comes before the data, and Finish writes the central directory before Close.
 			ZipOutputStream s = new ZipOutputStream(File.Create(m_strZipFile));
 
-			foreach(string path in m_arrFilePath)
+			// A file that cannot be read ends the zip: the archive is closed all the same and the
+			// error is kept in LastException.
+			try
 			{
-				ZipEntry entry = GetNewZipEntry(path);
-
-				// Not a valid zip entry
-				if(entry == null)
-					continue;
-
-				s.PutNextEntry(entry);
-
-				if(File.Exists(path))
+				foreach(string path in m_arrFilePath)
 				{
-					// Open the file to compress and write data in the zip file.
-					using (FileStream fs = new FileStream(path, FileMode.Open))
+					ZipEntry entry = GetNewZipEntry(path);
+
+					// Not a valid zip entry
+					if(entry == null)
+						continue;
+
+					s.PutNextEntry(entry);
+
+					if(File.Exists(path))
 					{
-						// The whole file is read into memory at once. The cast to int limits a
-						// file to about 2 GB.
-						int size = (int) fs.Length;
-						byte[] data = new byte[size];
-						fs.Read(data, 0, size);
-						s.Write(data, 0, size);
+						// Open the file to compress and write data in the zip file.
+						using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+						{
+							// The whole file is read into memory at once. The cast to int limits a
+							// file to about 2 GB.
+							int size = (int) fs.Length;
+							byte[] data = new byte[size];
+							fs.Read(data, 0, size);
+							s.Write(data, 0, size);
+						}
 					}
 				}
+				s.Finish();
 			}
-			s.Finish();
-			s.Close();
+			catch(Exception ex)
+			{
+				m_MyLastException = ex;
+				return false;
+			}
+			finally
+			{
+				s.Close();
+			}
 			
 			return true;
 		}
