@@ -847,6 +847,7 @@ namespace ElneFen
                     // they are.
                     transaction.Add(string.Format("DELETE FROM {0} WHERE [{1}]={2}", ListTableName, FieldListId, records[FieldListId]));
                 }
+                records.Close();
 
                 if (this._inputQuery.Execute(transaction) == false)
                 {
@@ -1806,6 +1807,8 @@ namespace ElneFen
                     if (query.Execute(qText) == false)
                     {
                         _lastException = query.LastException;
+                        query.Dispose();
+                        reader.Close();
                         return false;
                     }
                     index++;
@@ -1975,7 +1978,12 @@ namespace ElneFen
                         }
                     }
                     //Insert to table
-                    Output.Execute(Query.GetInsertQuery(TemporaryCallTableName, Record));
+                    if (Output.Execute(Query.GetInsertQuery(TemporaryCallTableName, Record)) == false)
+                    {
+                        _lastException = new Exception("Cannot add the temporary calls.\r\n" + Output.LastException.Message);
+                        Reader.Close();
+                        return false;
+                    }
 
                     index++;
                     FireEvent(CalculatePercentage(index, RecordCount), string.Format("Add temporary calls ({0}/{1})", index, RecordCount));
@@ -2010,9 +2018,13 @@ namespace ElneFen
                         Record[i].Value = TempReader[Record[i].Name];
                     }
 
-                    // As with the temporary insert, a failing row is skipped silently and the loop
-                    // goes on.
-                    Output.Execute(Query.GetInsertQuery(CallTableName, Record));
+                    // As with the temporary insert, a failing row stops the export.
+                    if (Output.Execute(Query.GetInsertQuery(CallTableName, Record)) == false)
+                    {
+                        _lastException = new Exception("Cannot add the calls.\r\n" + Output.LastException.Message);
+                        TempReader.Close();
+                        return false;
+                    }
 
                     index++;
                     // The progress total is the source call count, so this stays correct only
