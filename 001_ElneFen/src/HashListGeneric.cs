@@ -31,16 +31,18 @@ namespace ElneFen
 
 		/// <summary>
 		/// Unknown keys are ignored. The new item may carry a different key, which takes over the
-		/// same position.
+		/// same position; a key that belongs to another item throws before anything changes.
 		/// </summary>
 		public void Replace(string Key, T Item)
 		{
 			if (_IndexByKey.ContainsKey(Key)== false)	
 				return;
 			int nIndex = (int)_IndexByKey[Key];
+			IHashListItem ch = ((IHashListItem)Item);
+			if (ch.Key != Key && _IndexByKey.ContainsKey(ch.Key))
+				throw new ArgumentException("An item with the key '" + ch.Key + "' already exists");
 			_IndexByKey.Remove(Key);
 			_arrData[nIndex] = Item;
-			IHashListItem ch = ((IHashListItem)Item);
 			
 			_IndexByKey.Add(ch.Key, nIndex);
 		}
@@ -75,9 +77,8 @@ namespace ElneFen
 		public T this[int Index]
 		{
 			get{return (T)(_arrData[Index]);}
-			// Setting by position does not update the key map, so an item with a different key
-			// leaves the map stale.
-			set{_arrData[Index]= value;}
+			// Setting by position replaces the item under its key, so the key map follows.
+			set{Replace(((IHashListItem)_arrData[Index]).Key, value);}
 		}
 	
 		public T this[string Key]
