@@ -65,6 +65,7 @@ namespace ElneFen.SyvonixDAL
 				LastException=new Exception("The database is lock");
 				return false;
 			}
+			object objJetEngine = null;
 			try
 			{
 				string tmpDestFile=((destFile==string.Empty)? GenerateFileName(file.DirectoryName + Path.DirectorySeparatorChar, ".mdb"):destFile);
@@ -72,7 +73,7 @@ namespace ElneFen.SyvonixDAL
 				object[] parameters = new object[]{@"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + sourceFile + ";Jet OLEDB:Engine Type=5",
 					@"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + tmpDestFile + ";Jet OLEDB:Engine Type=5"};
 
-				object objJetEngine = new JRO.JetEngine();
+				objJetEngine = new JRO.JetEngine();
 
 				objJetEngine.GetType().InvokeMember("CompactDatabase", System.Reflection.BindingFlags.InvokeMethod, null, objJetEngine, parameters);
 				if (destFile==string.Empty)
@@ -80,15 +81,18 @@ namespace ElneFen.SyvonixDAL
 					file.Delete();
 					File.Move(tmpDestFile, sourceFile);
 				}
-				if (System.Runtime.InteropServices.Marshal.IsComObject(objJetEngine))
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(objJetEngine);
-				objJetEngine = null;
 				return true;
 			}
 			catch (Exception exception)
 			{
 				LastException=exception;
 				return false;
+			}
+			finally
+			{
+				if (objJetEngine != null && System.Runtime.InteropServices.Marshal.IsComObject(objJetEngine))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(objJetEngine);
+				objJetEngine = null;
 			}
 		}
 		#endregion

@@ -84,12 +84,15 @@ namespace ElneFen.SyvonixDAL
 					file.Delete();
 				}
 				objADOX.Create(dbPath);
-				if (Marshal.IsComObject(objADOX))
-					Marshal.ReleaseComObject(objADOX);
 			}
 			catch
 			{
 				return false;
+			}
+			finally
+			{
+				if (Marshal.IsComObject(objADOX))
+					Marshal.ReleaseComObject(objADOX);
 			}
 			objADOX=null;
 			GC.Collect();
