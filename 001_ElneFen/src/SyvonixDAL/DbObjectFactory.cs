@@ -6,6 +6,7 @@ using System.Text;
 using System.Reflection;
 using System.IO;
 using System.Globalization;
+using System.Security;
 
 namespace ElneFen.SyvonixDAL
 {
@@ -269,8 +270,8 @@ namespace ElneFen.SyvonixDAL
 			{
 				StringBuilder output = new StringBuilder();
 				output.Append("<"+DbTable.XmlRoot);
-				// Writes the table name without XML escaping.
-				output.AppendFormat(" {0}=\"{1}\"", DbTable.XmlName, this.TableName);
+				// The table name is escaped for the XML attribute.
+				output.AppendFormat(" {0}=\"{1}\"", DbTable.XmlName, SecurityElement.Escape(this.TableName));
 				output.Append(">");
 				output.Append(this.Fields.ToXml());
 				output.Append("</"+DbTable.XmlRoot+">");
@@ -638,14 +639,14 @@ namespace ElneFen.SyvonixDAL
 			{
 				StringBuilder output = new StringBuilder();
 				output.Append("<"+DbField.XmlRoot);
-				// Name and index name are written without XML escaping. Nullable and Value are not
+				// Name and index name are escaped for the XML attributes. Nullable and Value are not
 				// written to XML.
-				output.AppendFormat(" {0}=\"{1}\"", DbField.XmlName, this.Name);
+				output.AppendFormat(" {0}=\"{1}\"", DbField.XmlName, SecurityElement.Escape(this.Name));
 				output.AppendFormat(" {0}=\"{1}\"", DbField.XmlType, ((int)this.Type).ToString(CultureInfo.InvariantCulture));
 				if (this.IsAutoIncrement)
 					output.AppendFormat(" {0}=\"{1}\"", DbField.XmlAutoIncrement, 1);
 				if (this.IndexName.Length>0)
-					output.AppendFormat(" {0}=\"{1}\"", DbField.XmlIndexName, this.IndexName);
+					output.AppendFormat(" {0}=\"{1}\"", DbField.XmlIndexName, SecurityElement.Escape(this.IndexName));
 				output.Append("/>");
 				return output.ToString();
 			}
