@@ -13,7 +13,8 @@ namespace ElneFen
 	{
 		const string TRACE_FILE = "ListError.txt";
 
-		static EventLog m_MyEvent = new EventLog();
+		// Entries without a source of their own are written under the program's name.
+		static EventLog m_MyEvent = new EventLog("Application", ".", Application.ProductName);
 
 		/// <summary>
 		/// Formatte l'erreur et l'écrit dans l'event log windows
@@ -112,16 +113,15 @@ namespace ElneFen
 				// The exception text is appended to the caller's message, separated by a newline
 				// only when a message exists.
 				strTemp += Ex.Message + "\n" + Ex.StackTrace;
-				if (strSource != string.Empty)
-					strSource += "\n";
-				// The exception source is appended to the source name, so the combined string can
-				// span two lines.
-				strSource += Ex.Source;
+				// An event source is one name: the exception's source names the entry only when the
+				// caller gave none.
+				if (strSource == string.Empty)
+					strSource += Ex.Source;
 
 				type = EventLogEntryType.Error; //error
 			}
 
-			// An empty combined source selects the overload that does not take a source.
+			// An empty source selects the overload that does not take a source.
 			if (strSource != string.Empty)
 				writeEvent(strSource, strTemp, type);
 			else
