@@ -501,6 +501,7 @@ namespace SqlConditionBuilder
             this.Update();
             this._subCondition.Visible = false;
             this.Controls.Remove(this._subCondition);
+            this._subCondition.Dispose();
             this._subCondition = null;
             this.UpdateLinksSizeAndPosition();
         }

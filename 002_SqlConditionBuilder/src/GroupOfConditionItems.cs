@@ -97,6 +97,7 @@ namespace SqlConditionBuilder
         {
             if ((!lnkLogical.Visible) && (!cmbLogical.Visible)) return;
             lnkLogical.Visible = false;
+            cmbLogical.Visible = false;
             Height -= lnkLogical.Height + 10;
             _strLogical = string.Empty;
             Update();
@@ -169,6 +170,7 @@ namespace SqlConditionBuilder
         {
             ConditionItem item = (ConditionItem)sender;
             grpSubItems.Controls.Remove(item);
+            item.Dispose();
             // The new last item drops its operator. If the group is now empty, OnRemove asks the
             // parent to remove the whole group.
             if (grpSubItems.Controls.Count>0) 

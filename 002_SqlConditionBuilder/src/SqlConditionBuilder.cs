@@ -46,6 +46,7 @@ namespace SqlConditionBuilder
         }
         public void Clear()
         {
+            for (int i = grpSubItems.Controls.Count - 1; i >= 0; i--) grpSubItems.Controls[i].Dispose();
             grpSubItems.Controls.Clear();
             RecalculatePositions();
         }
@@ -80,6 +81,7 @@ namespace SqlConditionBuilder
         {
             GroupOfConditionItems item = (GroupOfConditionItems)sender;
             grpSubItems.Controls.Remove(item);
+            item.Dispose();
             // The new last group drops its operator so the combined SQL has nothing after its
             // final group.
             if (grpSubItems.Controls.Count > 0) ((GroupOfConditionItems)grpSubItems.Controls[grpSubItems.Controls.Count - 1]).HideLogical();
