@@ -151,6 +151,14 @@ namespace Tests
 			Assert.True(builder.Height < one);
 			Assert.Empty(Get<GroupBox>(builder, "grpSubItems").Controls);
 			Assert.Equal(string.Empty, builder.GetSQLCondition());
+
+			// The last group is removed while the first one's operator combo is open.
+			Click(builder, "lnAddCondition");
+			Click(builder, "lnAddCondition");
+			Click(Group(builder, 0), "lnkLogical");
+			Click(Item(Group(builder, 1), 0), "lnkRemove");
+			Click(builder, "lnAddCondition");
+			Assert.Equal("(((([Name] IS NULL))) AND ((([Name] IS NULL))))", builder.GetSQLCondition());
 		}
 
 		[Fact]

@@ -48,6 +48,15 @@ namespace Tests
 			Assert.NotNull(zipper.LastException);
 			Assert.False(File.Exists(Path.Combine(folder, "escaped.lst")));
 			Assert.True(File.Exists(Path.Combine(target, "kept.lst")));
+
+			// A file that another reader holds open is read; a missing one fails and frees the zip.
+			string a = Path.Combine(data, "a.lst");
+			using (new FileStream(a, FileMode.Open, FileAccess.Read, FileShare.Read))
+				Assert.True(new Zipper(zip, a).Zip());
+			zipper = new Zipper(zip, new[] { a, Path.Combine(folder, "missing.lst") });
+			Assert.False(zipper.Zip());
+			Assert.IsType<FileNotFoundException>(zipper.LastException);
+			File.Open(zip, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 		}
 
 		[Fact]
@@ -103,6 +112,7 @@ namespace Tests
 			string message = "entry " + Guid.NewGuid();
 			string added = Appended(log, () => ErrorHandler.LogErrorAndException(message, string.Empty, null));
 			Assert.Equal(1, Count(added, message));
+			Assert.Equal(1, Count(added, "-----\n"));
 
 			added = Appended(log, () => ErrorHandler.LogErrorAndException(message, "ListSource", new Exception("boom")));
 			Assert.Equal(1, Count(added, message + "\nboom"));
