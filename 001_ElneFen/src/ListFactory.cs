@@ -2440,7 +2440,7 @@ namespace ElneFen
                     Builder.Append("<State ");
                     Builder.Append("Id=\"" + ((ICallStateItem)i.Current).StateCode.ToString(CultureInfo.InvariantCulture) + "\" ");
                     Builder.Append("Type=\"" + ((int)((ICallStateItem)i.Current).Type).ToString(CultureInfo.InvariantCulture) + "\" ");
-                    Builder.Append("Name=\"" + ((ICallStateItem)i.Current).Name + "\" ");
+                    Builder.Append("Name=\"" + System.Security.SecurityElement.Escape(((ICallStateItem)i.Current).Name) + "\" ");
                     Builder.Append("/>");
                 }
 
