@@ -112,7 +112,7 @@ namespace Tests
 			string message = "entry " + Guid.NewGuid();
 			string added = Appended(log, () => ErrorHandler.LogErrorAndException(message, string.Empty, null));
 			Assert.Equal(1, Count(added, message));
-			Assert.Equal(1, Count(added, "-----\n"));
+			Assert.Equal(1, Count(added, "-----" + Environment.NewLine));
 
 			added = Appended(log, () => ErrorHandler.LogErrorAndException(message, "ListSource", new Exception("boom")));
 			Assert.Equal(1, Count(added, message + "\nboom"));
