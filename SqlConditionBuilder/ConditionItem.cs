@@ -14,7 +14,7 @@ namespace SqlConditionBuilder
     /// </summary>
     public class ConditionItem : UserControl
     {
-        private const string XmlNode = "Condition";
+        private const string XmlRoot = "Condition";
         private const string XmlField = "Field";
         private const string XmlAttName = "Name";
         private const string XmlAttCompare = "Compare";
@@ -48,18 +48,9 @@ namespace SqlConditionBuilder
         private string _strLogical = string.Empty;
         private string _strValuesDisplay = string.Empty;
         private string _strValues = string.Empty;
-        public event ValuesClickHandler OnValuesClick = delegate (object o, ref ValuesClickEvent e)
-        {
-            return;
-        };
-        public event EventHandler OnAddCondition = delegate (object e, EventArgs t)
-        {
-            return;
-        };
-        public event EventHandler OnRemove = delegate (object e, EventArgs t)
-        {
-            return;
-        };
+        public event ValuesClickHandler OnValuesClick = delegate { };
+        public event EventHandler OnAddCondition = delegate { };
+        public event EventHandler OnRemove = delegate { };
         /// <summary>
         /// Initializes a new instance of the <see cref="ConditionItem" /> class.
         /// </summary>
@@ -182,8 +173,8 @@ namespace SqlConditionBuilder
             {
                 source.Add(new ComboBoxItem(fi, fi.Name));
             }
-            this.cmbField.ValueMember = XmlAttValue;
-            this.cmbField.DisplayMember = "Text";
+            this.cmbField.ValueMember = ComboBoxItem.VALUE_MEMBER;
+            this.cmbField.DisplayMember = ComboBoxItem.DISPLAY_MEMBER;
             this.cmbField.DataSource = source;
             if (this.cmbField.Items.Count > 0)
             {
@@ -195,11 +186,7 @@ namespace SqlConditionBuilder
         {
             this.ChangeField();
         }
-        private void lnkField_LinkClicked
-        (
-            object sender,
-            LinkLabelLinkClickedEventArgs e
-        )
+        private void lnkField_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             this.SwapControls(this.lnkField, this.cmbField);
         }
@@ -269,8 +256,8 @@ namespace SqlConditionBuilder
             this._compareBoolean.Add(new ComboBoxItem(" <> ", Translations.t("ItemDifferentTo")));
             this._compareText.Add(new ComboBoxItem(" = ", Translations.t("ItemEqualTo")));
             this._compareText.Add(new ComboBoxItem(" <> ", Translations.t("ItemDifferentTo")));
-            this.cmbCompare.DisplayMember = "Text";
-            this.cmbCompare.ValueMember = XmlAttValue;
+            this.cmbCompare.DisplayMember = ComboBoxItem.DISPLAY_MEMBER;
+            this.cmbCompare.ValueMember = ComboBoxItem.VALUE_MEMBER;
             this.cmbCompare.DataSource = this._compareNumber;
             this._lastComparison = eCompareType.Number;
             this.cmbCompare.SelectedIndex = 0;
@@ -286,11 +273,7 @@ namespace SqlConditionBuilder
         {
             this.ChangeCompare();
         }
-        private void lnkCompare_LinkClicked
-        (
-            object sender,
-            LinkLabelLinkClickedEventArgs e
-        )
+        private void lnkCompare_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             this.SwapControls(this.lnkCompare, this.cmbCompare);
         }
@@ -324,8 +307,8 @@ namespace SqlConditionBuilder
                 new ComboBoxItem("0", Translations.t("ItemFALSE")),
                 new ComboBoxItem("-1", Translations.t("ItemTRUE"))
             };
-            this.cmbValues.DisplayMember = "Text";
-            this.cmbValues.ValueMember = XmlAttValue;
+            this.cmbValues.DisplayMember = ComboBoxItem.DISPLAY_MEMBER;
+            this.cmbValues.ValueMember = ComboBoxItem.VALUE_MEMBER;
             this.cmbValues.DataSource = source;
             this.cmbValues.SelectedIndex = 0;
             this.cmbValues.Width = 100;
@@ -382,22 +365,18 @@ namespace SqlConditionBuilder
             this.dtValues.Visible = false;
             this.UpdateLinksSizeAndPosition();
         }
-        private void lnkValues_LinkClicked
-        (
-            object sender,
-            LinkLabelLinkClickedEventArgs e
-        )
+        private void lnkValues_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             if (this._currentField == null)
             {
                 return;
             }
-            ValuesClickEvent OnValueClickEvents = new ValuesClickEvent(this._currentField, this._strValuesDisplay, this._strValues);
-            this.OnValuesClick(this, ref OnValueClickEvents);
-            if (OnValueClickEvents.StopPropagation)
+            ValuesClickEvent valuesClickEvent = new ValuesClickEvent(this._currentField, this._strValuesDisplay, this._strValues);
+            this.OnValuesClick(this, ref valuesClickEvent);
+            if (valuesClickEvent.StopPropagation)
             {
-                this._strValues = OnValueClickEvents.Values;
-                this._strValuesDisplay = OnValueClickEvents.ValuesDisplay;
+                this._strValues = valuesClickEvent.Values;
+                this._strValuesDisplay = valuesClickEvent.ValuesDisplay;
                 this.ChangeValues(true);
                 return;
             }
@@ -416,8 +395,8 @@ namespace SqlConditionBuilder
             ArrayList source = new ArrayList();
             source.Add(new ComboBoxItem(" AND ", Translations.t("ItemAND")));
             source.Add(new ComboBoxItem(" OR ", Translations.t("ItemOR")));
-            this.cmbLogical.DisplayMember = "Text";
-            this.cmbLogical.ValueMember = XmlAttValue;
+            this.cmbLogical.DisplayMember = ComboBoxItem.DISPLAY_MEMBER;
+            this.cmbLogical.ValueMember = ComboBoxItem.VALUE_MEMBER;
             this.cmbLogical.DataSource = source;
             this.cmbLogical.SelectedIndex = 0;
             this.cmbLogical.Width = 100;
@@ -430,11 +409,7 @@ namespace SqlConditionBuilder
         {
             this.ChangeLogical();
         }
-        private void lnkLogical_LinkClicked
-        (
-            object sender,
-            LinkLabelLinkClickedEventArgs e
-        )
+        private void lnkLogical_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             this.SwapControls(this.lnkLogical, this.cmbLogical);
             this.lnkAddSubCondition.Left = this.cmbLogical.Width + 30;
@@ -450,11 +425,7 @@ namespace SqlConditionBuilder
             }
             this.UpdateLinksSizeAndPosition();
         }
-        private void lnkAddSubCondition_LinkClicked
-        (
-            object sender,
-            LinkLabelLinkClickedEventArgs e
-        )
+        private void lnkAddSubCondition_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             this.AddSubCondition();
         }
@@ -509,11 +480,7 @@ namespace SqlConditionBuilder
         {
             this.lnkAddCondition.Left = this.lnkField.Left;
         }
-        private void lnkAddCondition_LinkClicked
-        (
-            object sender,
-            LinkLabelLinkClickedEventArgs e
-        )
+        private void lnkAddCondition_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             this.OnAddCondition(this, new EventArgs());
         }
@@ -522,11 +489,7 @@ namespace SqlConditionBuilder
         /// </summary>
         /// <param name="CurrentControl">The current visible control</param>
         /// <param name="ControlToSwitchOn">The control to switch</param>
-        private void SwapControls
-        (
-            Control CurrentControl,
-            Control ControlToSwitchOn
-        )
+        private void SwapControls(Control CurrentControl, Control ControlToSwitchOn)
         {
             ControlToSwitchOn.Top = CurrentControl.Top;
             ControlToSwitchOn.Left = CurrentControl.Left;
@@ -539,11 +502,7 @@ namespace SqlConditionBuilder
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="LinkLabelLinkClickedEventArgs"/> instance containing the event data.</param>
-        private void lnkRemove_LinkClicked
-        (
-            object sender,
-            LinkLabelLinkClickedEventArgs e
-        )
+        private void lnkRemove_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             this.OnRemove(this, new EventArgs());
         }
@@ -576,16 +535,16 @@ namespace SqlConditionBuilder
             this.lnkRemove.Left = this.lnkValues.Left + this.lnkValues.Width + 30;
             this.lnkAddSubCondition.Left = this.lnkAddCondition.Left + this.lnkAddCondition.Width + 30;
 
-            int witdh = this.lnkRemove.Left + this.lnkRemove.Width + 30;
+            int width = this.lnkRemove.Left + this.lnkRemove.Width + 30;
             if (this._subCondition == null)
             {
-                this.Width = witdh;
+                this.Width = width;
             }
             else
             {
-                if (witdh < _subCondition.Width + 5) witdh = _subCondition.Width + 5;
+                if (width < _subCondition.Width + 5) width = _subCondition.Width + 5;
                 this.Height = this._subCondition.Top + this._subCondition.Height + 5;
-                this.Width = witdh;
+                this.Width = width;
             }
             this.Update();
         }
@@ -736,7 +695,7 @@ namespace SqlConditionBuilder
             this.lnkCompare.Size = new Size(49, 13);
             this.lnkCompare.TabIndex = 1;
             this.lnkCompare.TabStop = true;
-            this.lnkCompare.Text = XmlAttCompare;
+            this.lnkCompare.Text = "Compare";
             this.ttMain.SetToolTip(this.lnkCompare, "Select the type of comparison");
             this.lnkCompare.LinkClicked += new LinkLabelLinkClickedEventHandler(this.lnkCompare_LinkClicked);
             this.lnkValues.AutoEllipsis = true;

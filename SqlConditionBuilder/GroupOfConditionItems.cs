@@ -72,8 +72,8 @@ namespace SqlConditionBuilder
             System.Collections.ArrayList listLogical = new System.Collections.ArrayList();
             listLogical.Add(new ComboBoxItem(" AND ", Translations.t("ItemAND")));
             listLogical.Add(new ComboBoxItem(" OR ", Translations.t("ItemOR")));
-            cmbLogical.DisplayMember = "Text";
-            cmbLogical.ValueMember = "Value";
+            cmbLogical.DisplayMember = ComboBoxItem.DISPLAY_MEMBER;
+            cmbLogical.ValueMember = ComboBoxItem.VALUE_MEMBER;
             cmbLogical.DataSource = listLogical;
             cmbLogical.SelectedIndex = 0;
             cmbLogical.Width = 100;
