@@ -52,7 +52,7 @@ namespace ElneFen
                 try
                 {
                     Doc.Load(filePath);
-                    customStructure = DbObjectFactory.GetDatabaseStructure((XmlNode)Doc.DocumentElement);
+                    customStructure = DbObjectFactory.GetDatabaseStructure(Doc.DocumentElement);
                 }
                 catch
                 {
@@ -661,7 +661,7 @@ namespace ElneFen
                 {
                     // Fields are added one at a time; if one fails, the fields added before it
                     // stay in the table.
-                    string QueryText = string.Format("ALTER TABLE {0} ADD COLUMN {1}", "AskListe", field.GetFieldDefinition());
+                    string QueryText = string.Format("ALTER TABLE {0} ADD COLUMN {1}", ListTableName, field.GetFieldDefinition());
                     if (this._inputQuery.Execute(QueryText) == false)
                     {
                         this._lastException = this._inputQuery.LastException;
@@ -1257,7 +1257,7 @@ namespace ElneFen
 
                 // All calls are deleted after the cases are reset; a failure here leaves the cases
                 // reset while the calls stay.
-                QueryText = string.Format("DELETE FROM {0};", "AskAppel");
+                QueryText = string.Format("DELETE FROM {0};", CallTableName);
                 if (this._inputQuery.Execute(QueryText) == false)
                 {
                     string msg = "Cannot clean up the calls.";
@@ -1688,7 +1688,7 @@ namespace ElneFen
             /// </summary>
             private int CalculatePercentage(int Current, int Total)
             {
-                return System.Convert.ToInt32(Current * 100 / Total);
+                return Current * 100 / Total;
             }
             #endregion      
             #region "Export procedure: TalviTix.SyvonixList PRIVATE SECTION"
@@ -1720,10 +1720,9 @@ namespace ElneFen
                             // A whole number that cannot be converted to Int32, such as an empty
                             // value from a null, is written as text instead.
                             case eFieldType.Long:
-                                string tmp = reader[fieldsName[i].ToString()].ToString();
                                 try
                                 {
-                                    xlsSheet.set_Number(Row, i + 1, Convert.ToInt32(tmp));
+                                    xlsSheet.set_Number(Row, i + 1, Convert.ToInt32(reader[fieldsName[i].ToString()].ToString()));
                                 }
                                 catch
                                 {
@@ -1731,10 +1730,9 @@ namespace ElneFen
                                 }
                                 break;
                             case eFieldType.Double:
-                                string tmp2 = reader[fieldsName[i].ToString()].ToString();
                                 try
                                 {
-                                    xlsSheet.set_Float(Row, i + 1, Convert.ToDouble(tmp2));
+                                    xlsSheet.set_Float(Row, i + 1, Convert.ToDouble(reader[fieldsName[i].ToString()].ToString()));
                                 }
                                 catch
                                 {
@@ -1796,11 +1794,11 @@ namespace ElneFen
                     IDbFieldCollection fields = DbObjectFactory.GetFieldCollection();
                     for (int i = 0; i < fieldsName.Count; i++)
                     {
-                        String FiledName = fieldsName[i].ToString();
+                        String FieldName = fieldsName[i].ToString();
                         // The list's shared field objects hold the row value only long enough to
                         // be cloned into this row's record.
-                        fromFields[FiledName].Value = reader[FiledName];
-                        fields.Add(fromFields[FiledName].Clone());
+                        fromFields[FieldName].Value = reader[FieldName];
+                        fields.Add(fromFields[FieldName].Clone());
                     }
 
                     string qText = Query.GetInsertQuery(ListTableName, fields);
@@ -2431,16 +2429,16 @@ namespace ElneFen
                 // from.
                 Builder.Append("<CallStates Version=\"" + eVersion.LatestVersion + "\" >");
 
-                System.Collections.IEnumerator i = this.GetEnumerator();
+                System.Collections.Generic.IEnumerator<ICallStateItem> i = this.GetEnumerator();
                 while (i.MoveNext())
                 {
                     if (i.Current == null)
                         continue;
 
                     Builder.Append("<State ");
-                    Builder.Append("Id=\"" + ((ICallStateItem)i.Current).StateCode.ToString(CultureInfo.InvariantCulture) + "\" ");
-                    Builder.Append("Type=\"" + ((int)((ICallStateItem)i.Current).Type).ToString(CultureInfo.InvariantCulture) + "\" ");
-                    Builder.Append("Name=\"" + System.Security.SecurityElement.Escape(((ICallStateItem)i.Current).Name) + "\" ");
+                    Builder.Append("Id=\"" + i.Current.StateCode.ToString(CultureInfo.InvariantCulture) + "\" ");
+                    Builder.Append("Type=\"" + ((int)i.Current.Type).ToString(CultureInfo.InvariantCulture) + "\" ");
+                    Builder.Append("Name=\"" + System.Security.SecurityElement.Escape(i.Current.Name) + "\" ");
                     Builder.Append("/>");
                 }
 
@@ -2650,7 +2648,7 @@ namespace ElneFen
                 {
                     // Cases with a result but no sub result are not counted.
                     if (records[ListFactory.FieldLastTelephoneSubResult] != System.DBNull.Value)
-                        objState.Add(new CallSubStatItem((int)records[ListFactory.FieldLastTelephoneSubResult], (int)records["CountOfSub"]));
+                        objState.Add(new CallSubStateItem((int)records[ListFactory.FieldLastTelephoneSubResult], (int)records["CountOfSub"]));
                 }
                 records.Close();
 
@@ -2686,12 +2684,12 @@ namespace ElneFen
         /// <summary>
         /// Sub states item of call state
         /// </summary>
-        class CallSubStatItem : ICallSubStateItem
+        class CallSubStateItem : ICallSubStateItem
         {
             private int _nCode;
             private int _nReportCount = 0;
 
-            public CallSubStatItem(int SubStateCode, int ReportCount)
+            public CallSubStateItem(int SubStateCode, int ReportCount)
             {
                 this._nCode = SubStateCode;
                 this._nReportCount = ReportCount;

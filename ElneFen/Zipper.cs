@@ -184,7 +184,7 @@ namespace ElneFen
 				entry = new ZipEntry(lEntry);
 
 				// Get only file path, not folders
-				if(IsDiretory(Path))
+				if(IsDirectory(Path))
 					return null;
 
 				return entry;
@@ -192,7 +192,7 @@ namespace ElneFen
 			
 			// Without a root directory, names are flattened to the bare file name, so two files
 			// with the same name in different folders give duplicate entries.
-			if(IsDiretory(Path))
+			if(IsDirectory(Path))
 				return new ZipEntry(new DirectoryInfo(Path).Name);
 			
 			FileInfo myFile = new FileInfo(Path);
@@ -291,7 +291,7 @@ namespace ElneFen
 			string full = System.IO.Path.GetFullPath(target);
 			return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
 		}
-		private bool IsDiretory(string Path)
+		private bool IsDirectory(string Path)
 		{
 			// A path that exists as a file is never reported as a folder. A path that does not
 			// exist returns false.
