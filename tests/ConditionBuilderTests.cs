@@ -14,7 +14,7 @@ using Builder = SqlConditionBuilder.SqlConditionBuilder;
 namespace Tests
 {
 	/// <summary>
-	/// The condition builder jobs J20-J23, through the links a user clicks in a host form.
+	/// The condition builder, through the links a user clicks in a host form.
 	/// </summary>
 	public class ConditionBuilderTests
 	{
@@ -127,7 +127,7 @@ namespace Tests
 		private const string SampleCondition = "(((([Name] = 'O''Brien')) AND (([Age] > 30)) AND (((([Active] = -1))))) OR ((([Born] IS NOT NULL))))";
 
 		[Fact]
-		public void J20_BuildCondition_GrowsShrinksAndChecksNumbers()
+		public void BuildCondition_GrowsShrinksAndChecksNumbers()
 		{
 			Builder builder = NewBuilder(Table());
 			int empty = builder.Height;
@@ -162,7 +162,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J21_SqlOut_OfGroupsItemsAndSubConditions()
+		public void SqlOut_OfGroupsItemsAndSubConditions()
 		{
 			Builder builder = Sample();
 			Assert.Equal(SampleCondition, builder.GetSQLCondition());
@@ -181,7 +181,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J22_SaveAndLoad_GivesTheSameCondition()
+		public void SaveAndLoad_GivesTheSameCondition()
 		{
 			Builder saved = Sample();
 			XmlDocument doc = new XmlDocument();
@@ -200,7 +200,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J23_ValuesPickedByTheHost_BecomeOrComparisons()
+		public void ValuesPickedByTheHost_BecomeOrComparisons()
 		{
 			Builder builder = NewBuilder(Table());
 			builder.OnValuesClick += delegate (object sender, ref ValuesClickEvent e)

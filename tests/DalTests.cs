@@ -12,7 +12,7 @@ using static Tests.TestFiles;
 namespace Tests
 {
 	/// <summary>
-	/// The data layer jobs J14-J16: structures, queries and database files.
+	/// The data layer: structures, queries and database files.
 	/// </summary>
 	public class DalTests
 	{
@@ -28,7 +28,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J14_Structure_FromFileAndXmlEqualsWhatWasCreated()
+		public void Structure_FromFileAndXmlEqualsWhatWasCreated()
 		{
 			IDbTable table = DbObjectFactory.GetTable("T");
 			table.Fields.Add(DbObjectFactory.GetField("Id", eFieldType.Long));
@@ -72,7 +72,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J14_Field_LiteralsDefinitionsAndClone()
+		public void Field_LiteralsDefinitionsAndClone()
 		{
 			Assert.Equal("'O''Brien'", Literal(eFieldType.Text, "O'Brien"));
 			Assert.Equal("''", Literal(eFieldType.Memo, null));
@@ -124,7 +124,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J15_Query_ExecuteReadTransactionRename()
+		public void Query_ExecuteReadTransactionRename()
 		{
 			string folder = NewFolder();
 			string file = Path.Combine(folder, "q.mdb");
@@ -164,7 +164,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J16_DbFile_CompactBackupAndRefusals()
+		public void DbFile_CompactBackupAndRefusals()
 		{
 			// A folder name this long leaves no room for a temporary file beside the folder.
 			string folder = Path.Combine(NewFolder(), new string('f', 240));

@@ -10,12 +10,12 @@ using static Tests.TestFiles;
 namespace Tests
 {
 	/// <summary>
-	/// The jobs J17-J19: zip, translations and the error log.
+	/// The tools: zip, translations and the error log.
 	/// </summary>
 	public class ToolsTests
 	{
 		[Fact]
-		public void J17_Zipper_ZipsAFolderAndUnzipsInsideOnly()
+		public void Zipper_ZipsAFolderAndUnzipsInsideOnly()
 		{
 			string folder = NewFolder();
 			string data = Path.Combine(folder, "lists");
@@ -60,7 +60,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J18_Translations_FromTheLanguageTable()
+		public void Translations_FromTheLanguageTable()
 		{
 			using (Form form = new Form())
 			{
@@ -106,7 +106,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J19_ErrorLog_AppendsEachEntryOnce()
+		public void ErrorLog_AppendsEachEntryOnce()
 		{
 			string log = Path.Combine(SettingsFolder, "ListError.txt");
 			string message = "entry " + Guid.NewGuid();

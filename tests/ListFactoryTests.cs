@@ -13,9 +13,9 @@ using static Tests.TestFiles;
 namespace Tests
 {
 	/// <summary>
-	/// The list jobs J1-J13, through ListFactory as a list manager calls it.
+	/// The lists, through ListFactory as a list manager calls it.
 	/// </summary>
-	public class ListJobsTests
+	public class ListFactoryTests
 	{
 		private static readonly object[][] People =
 		{
@@ -33,7 +33,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J1_OpenList_ReadsStructureAndFormat()
+		public void OpenList_ReadsStructureAndFormat()
 		{
 			string folder = NewFolder();
 			ISyvonixList list = MakeList(folder, People);
@@ -55,7 +55,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J2_ListStructure_MergesTheSettingsFile()
+		public void ListStructure_MergesTheSettingsFile()
 		{
 			string file = Path.Combine(SettingsFolder, "ListerStructure.xml");
 			File.Delete(file);
@@ -80,7 +80,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J3_CreateNew_CopiesEverySourceRow()
+		public void CreateNew_CopiesEverySourceRow()
 		{
 			string folder = NewFolder();
 			string source = MakeSource(Path.Combine(folder, "source.mdb"), People);
@@ -108,7 +108,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J4_MergeList_AddsRowsThroughTheLinks()
+		public void MergeList_AddsRowsThroughTheLinks()
 		{
 			string folder = NewFolder();
 			ISyvonixList list = MakeList(folder, People);
@@ -127,7 +127,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J5_GetRecords_InIdOrder()
+		public void GetRecords_InIdOrder()
 		{
 			ISyvonixList list = MakeList(NewFolder(), People);
 			Assert.True(list.DeleteRecord(1));
@@ -156,7 +156,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J6_AddUpdateDeleteRecords_LeaveCallResultsAlone()
+		public void AddUpdateDeleteRecords_LeaveCallResultsAlone()
 		{
 			ISyvonixList list = MakeList(NewFolder(), People);
 			Assert.True(list.AddRecord(Record(null, "Dan", 5)), Message(list.LastException));
@@ -174,7 +174,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J7_AddRemoveRenameFields()
+		public void AddRemoveRenameFields()
 		{
 			ISyvonixList list = MakeList(NewFolder(), People);
 			IDbFieldCollection fields = DbObjectFactory.GetFieldCollection();
@@ -193,7 +193,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J8_Duplicates_SearchAndRemoveByRule()
+		public void Duplicates_SearchAndRemoveByRule()
 		{
 			object[][] rows = { Row("a", "1", "", 1), Row("b", "1", "", 1), Row("c", "2", "", 1), Row("d", "1", "", 1), Row("e", "3", "", 1), Row("f", "3", "", 1) };
 			ISyvonixList first = MakeList(NewFolder(), rows);
@@ -230,7 +230,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J9_Report_CountsStatesAndSubStates()
+		public void Report_CountsStatesAndSubStates()
 		{
 			string file = Path.Combine(SettingsFolder, "ListerCallStates.xml");
 			try
@@ -264,7 +264,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J9_States_DefaultsWrittenAndOldFileUpgraded()
+		public void States_DefaultsWrittenAndOldFileUpgraded()
 		{
 			string file = Path.Combine(SettingsFolder, "ListerCallStates.xml");
 			try
@@ -291,7 +291,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J10_Export_CsvXlsMdbAndListWithCalls()
+		public void Export_CsvXlsMdbAndListWithCalls()
 		{
 			string folder = NewFolder();
 			ISyvonixList list = MakeList(folder, People);
@@ -344,7 +344,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J11_Clean_ResetsCasesAndDeletesCalls()
+		public void Clean_ResetsCasesAndDeletesCalls()
 		{
 			ISyvonixList list = MakeList(NewFolder(), People);
 			Query query = QueryOf(list);
@@ -361,7 +361,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J12_UpgradeListFormat_RenamesFieldsAndRelinksCalls()
+		public void UpgradeListFormat_RenamesFieldsAndRelinksCalls()
 		{
 			string folder = NewFolder();
 			ISyvonixList old = ListFactory.GetList(MakeOldList(Path.Combine(folder, "old.lst")));
@@ -378,7 +378,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J13_Close_ReleasesAndCompacts()
+		public void Close_ReleasesAndCompacts()
 		{
 			object[][] rows = new object[400][];
 			for (int i = 0; i < rows.Length; i++)
