@@ -77,7 +77,7 @@ namespace ElneFen.SyvonixDAL
 			{
 				StringBuilder output = new StringBuilder();
 				output.Append("<"+DbDatabase.XmlRoot);
-				output.Append(" "+DbDatabase.XmlVersion+"=\""+(520).ToString(CultureInfo.InvariantCulture)+"\">");
+				output.Append(" "+DbDatabase.XmlVersion+"=\""+((int)ListFactory.eListVersion.LatestVersion).ToString(CultureInfo.InvariantCulture)+"\">");
 
 				IEnumerator<IDbTable> enumerator = this.GetEnumerator();
 				while (enumerator.MoveNext())
